@@ -13,7 +13,7 @@ namespace FastPack
         /// The lookbehind and lookahead keep the quotes and call syntax out of the match, so its
         /// value is just the name inside FastPack.require("…");.
         /// </summary>
-        private const string reg = "(?<=FastPack.require\\(\")\\S+(?=\"\\);)";
+        private const string reg = "(?<=FastPack.require\\(\")\\S+?(?=\"\\);)";
         static readonly string exepath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
 
         private static string StringReplace(string filePath) {
@@ -29,6 +29,10 @@ namespace FastPack
                     continue;
                 }
                 var match = Regex.Match(line, reg);
+                if (!match.Success) {
+                    sb.AppendLine(line);
+                    continue;
+                }
                 // The pattern has no capture groups, so this runs once, for group 0. Only the
                 // first include on a line is expanded.
                 for (int i = 0; i < match.Groups.Count; i++) {
@@ -60,6 +64,10 @@ namespace FastPack
                     continue;
                 }
                 var match = Regex.Match(line, reg);
+                if (!match.Success) {
+                    sb.AppendLine(line);
+                    continue;
+                }
                 for (int i = 0; i < match.Groups.Count; i++) {
                     string nn = match.Groups[i].Value;
                     Console.WriteLine("replace " + nn);

@@ -14,9 +14,12 @@ namespace FastPack.Tests
             string dir = AppContext.BaseDirectory;
             Directory.CreateDirectory(Path.Combine(dir, "lib"));
             File.WriteAllText(Path.Combine(dir, "index.js"),
-                "var a = 1;\nFastPack.require(\"lib/a.js\");\nx(); FastPack.require(\"c.js\"); y();\n");
+                "var a = 1;\nFastPack.require(\"lib/a.js\");\nx(); FastPack.require(\"c.js\"); y();\n" +
+                // A line that names the keyword without a call stays as it is; of two calls on
+                // one line, the first is expanded.
+                "// FastPack.require('c.js');\nFastPack.require(\"c.js\");FastPack.require(\"lib/a.js\");\n");
             // A nested name resolves against the program folder, not the including file's.
-            File.WriteAllText(Path.Combine(dir, "lib", "a.js"), "a();\nFastPack.require(\"c.js\");\n");
+            File.WriteAllText(Path.Combine(dir, "lib", "a.js"), "a();\n// FastPack.require('c.js');\nFastPack.require(\"c.js\");\n");
             File.WriteAllText(Path.Combine(dir, "c.js"), "c();\n");
             Func<string[]> bundles = () => Directory.GetFiles(dir, "*.js")
                 .Where(f => Path.GetFileNameWithoutExtension(f).All(char.IsDigit)).ToArray();
@@ -30,9 +33,10 @@ namespace FastPack.Tests
                 Console.SetOut(console);
             }
 
-            Assert.Equal("replace lib/a.js\nreplace c.js\nreplace c.js\n", output.ToString());
+            Assert.Equal("replace lib/a.js\nreplace c.js\nreplace c.js\nreplace c.js\n", output.ToString());
             string bundle = Assert.Single(bundles().Except(before));
-            Assert.Equal("var a = 1;\na();\nc();\n\n\nx(); c();\n y();\n", File.ReadAllText(bundle));
+            Assert.Equal("var a = 1;\na();\n// FastPack.require('c.js');\nc();\n\n\nx(); c();\n y();\n" +
+                "// FastPack.require('c.js');\nc();\nFastPack.require(\"lib/a.js\");\n", File.ReadAllText(bundle));
         }
     }
 }
