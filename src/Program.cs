@@ -19,7 +19,7 @@ namespace FastPack
         private static string StringReplace(string filePath) {
             // FileShare.ReadWrite lets the script be read while an editor still holds it open.
             var file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var reader = new StreamReader(file, Encoding.UTF8);
+            using var reader = new StreamReader(file, Encoding.UTF8);
             StringBuilder sb = new StringBuilder();
             while (!reader.EndOfStream) {
                 string line = reader.ReadLine();
@@ -55,7 +55,7 @@ namespace FastPack
         {
 
             var file = new FileStream(exepath + indexJs, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var reader = new StreamReader(file, Encoding.UTF8);
+            using var reader = new StreamReader(file, Encoding.UTF8);
             StringBuilder sb = new StringBuilder();
             while (!reader.EndOfStream) {
                 string line = reader.ReadLine();
