@@ -36,12 +36,12 @@ namespace FastPack
                 // The pattern has no capture groups, so this runs once, for group 0. Only the
                 // first include on a line is expanded.
                 for (int i = 0; i < match.Groups.Count; i++) {
-                    string nn = match.Groups[i].Value;
-                    Console.WriteLine("replace " + nn);
+                    string name = match.Groups[i].Value;
+                    Console.WriteLine("replace " + name);
                     // The inner file is expanded before it is spliced in, so nested includes
                     // resolve depth-first. Names resolve against the program folder, not the
                     // including file.
-                    line = line.Replace("FastPack.require(\"" + nn + "\");", StringReplace(exepath + nn));
+                    line = line.Replace("FastPack.require(\"" + name + "\");", StringReplace(exepath + name));
                     sb.AppendLine(line);
                 }
             }
@@ -69,9 +69,9 @@ namespace FastPack
                     continue;
                 }
                 for (int i = 0; i < match.Groups.Count; i++) {
-                    string nn = match.Groups[i].Value;
-                    Console.WriteLine("replace " + nn);
-                    line = line.Replace("FastPack.require(\"" + nn + "\");", StringReplace(exepath + nn));
+                    string name = match.Groups[i].Value;
+                    Console.WriteLine("replace " + name);
+                    line = line.Replace("FastPack.require(\"" + name + "\");", StringReplace(exepath + name));
                     sb.AppendLine(line);
                 }
             }
